@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using MIConvexHull;
 
 class CellAdjacency
 {
@@ -449,6 +450,70 @@ namespace MeshEdit{
         #endregion
 
 
+    }
+
+}
+namespace MeshEdit{
+    /// <summary>
+    /// A triangulation: its cells.
+    /// </summary>
+    public interface ITriangulation<TVertex, TCell>
+        where TVertex : IVertex
+        where TCell : TriangulationCell<TVertex, TCell>
+    {
+        IEnumerable<TCell> Cells { get; }
+    }
+
+    /// <summary>
+    /// A cell of a triangulation: a face of the lifted convex hull.
+    /// </summary>
+    public abstract class TriangulationCell<TVertex, TCell> : ConvexFace<TVertex, TCell>
+        where TVertex : IVertex
+        where TCell : ConvexFace<TVertex, TCell>
+    {
+    }
+
+    /// <summary>
+    /// Delaunay computation behind DelaunayTriangulation.Create.
+    /// </summary>
+    internal static class m
+    {
+        /// <summary>
+        /// A vertex lifted onto the paraboloid: (x, y, z, x²+y²+z²).
+        /// </summary>
+        class Lifted : IVertex
+        {
+            public double[] Position { get; set; }
+            public int Source;
+        }
+
+        /// <summary>
+        /// The Delaunay tetrahedra of 3D points: the faces of the 4D hull of the lifted points whose outward normal
+        /// points down. The cloud is moved and scaled into a unit box first, for precision.
+        /// </summary>
+        /// <param name="data">vertices</param>
+        /// <returns>New cells whose Vertices are the given vertex objects</returns>
+        internal static IEnumerable<TCell> ff<TVertex, TCell>(IList<TVertex> data)
+            where TVertex : IVertex
+            where TCell : TriangulationCell<TVertex, TCell>, new()
+        {
+            const double tolerance = 1e-10;
+            var min = Enumerable.Range(0, 3).Select(k => data.Min(v => v.Position[k])).ToArray();
+            double size = Enumerable.Range(0, 3).Max(k => data.Max(v => v.Position[k]) - min[k]);
+            if (size == 0) size = 1;
+
+            var lifted = data.Select((v, i) =>
+            {
+                var q = Enumerable.Range(0, 3).Select(k => (v.Position[k] - min[k]) / size).ToList();
+                q.Add(q.Sum(x => x * x));
+                return new Lifted { Position = q.ToArray(), Source = i };
+            }).ToList();
+
+            var hull = ConvexHull.Create(lifted, tolerance);
+            return hull.Faces.Where(f => f.Normal[3] < -tolerance)
+                .Select(f => new TCell { Vertices = f.Vertices.Select(v => data[v.Source]).ToArray() })
+                .ToList();
+        }
     }
 
 }

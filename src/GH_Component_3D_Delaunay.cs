@@ -42,7 +42,7 @@ namespace MeshEdit
       // Index ties each vertex to its input position, so connectivity branches and edge filtering
       // use input numbering.
       for (int i = 0; i < pts.Count; i++) { vertices[i] = new MVertex(pts[i].X, pts[i].Y, pts[i].Z) { Index = i }; }
-      var ch = Triangulation.CreateDelaunay<MVertex, MTetrahedron>(vertices);
+      var ch = DelaunayTriangulation<MVertex, MTetrahedron>.Create(vertices);
 
       List<int[]> faceconvexlist = new List<int[]>();
       List<int> indexconvexlist = new List<int>();
@@ -51,8 +51,8 @@ namespace MeshEdit
 
       // Keys are vertex indices and values hold the connected vertex indices. The two calls are
       // read in step, so the key order must match between them.
-      var conn = ch.ConvexHullAsIndices();
-      var verts = ch.ConvexHullAsVertices();
+      var conn = CellAdjacency.Instance.IndexNeighbors(ch);
+      var verts = CellAdjacency.Instance.VertexNeighbors(ch);
 
       faceconvexlist.AddRange(conn.Values);
       indexconvexlist.AddRange(conn.Keys);

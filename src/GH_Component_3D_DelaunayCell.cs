@@ -95,7 +95,7 @@ namespace MeshEdit
                 // original point list.
                 DelaunayVertices[i].Index = i;
             }
-            var triangulation = Triangulation.CreateDelaunay(DelaunayVertices);
+            var triangulation = DelaunayTriangulation<MVertex, MTetrahedron>.Create(DelaunayVertices);
 
             //OUTPUT
             DataTree<int> cellindices = new DataTree<int>();

@@ -119,15 +119,15 @@ namespace MeshEdit
                 DelaunayVertices[i].Index = i;
             }
             //VORONOI
-            var delaunay = Triangulation.CreateDelaunay(DelaunayVertices);
+            var delaunay = DelaunayTriangulation<MVertex, MTetrahedron>.Create(DelaunayVertices);
             var voro = new List<int[]>();
             var indexVoro = new List<int>();
             var cell = new List<MVertex[]>();
             var vertexVoro = new List<MVertex>();
             // The four lists are filled from dictionary Values and Keys in matching order, so
             // index i in voro pairs with indexVoro[i], and cell[i] with vertexVoro[i].
-            var indexCellConn = af.nm.CreateCellConnectivity(delaunay);
-            var cellV = af.nm.DictCell(delaunay);
+            var indexCellConn = CellAdjacency.Instance.IndexNeighbors(delaunay);
+            var cellV = CellAdjacency.Instance.VertexNeighbors(delaunay);
             voro.AddRange(indexCellConn.Values);
             indexVoro.AddRange(indexCellConn.Keys);
             cell.AddRange(cellV.Values);

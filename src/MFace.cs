@@ -1,4 +1,5 @@
 using Rhino.Geometry;
+using MIConvexHull;
 
 namespace MeshEdit
 {
