@@ -13,7 +13,7 @@ using Grasshopper.Kernel.Types;
 
 namespace Grasshopper.Kernel
 {
-    public enum GH_Exposure { primary, secondary, tertiary, quarternary, quinary }
+    public enum GH_Exposure { primary, tertiary, quarternary, quinary }
     public enum GH_RuntimeMessageLevel { Warning, Error }
     public enum GH_ParamAccess { item, list, tree }
     public enum GH_ParameterSide { Input, Output }
@@ -89,7 +89,7 @@ namespace Grasshopper.Kernel
 
         protected GH_Component(string name, string nickname, string description, string category, string subCategory)
         {
-            Name = name; NickName = nickname; Description = description; Category = category; SubCategory = subCategory;
+            Name = name; NickName = nickname; Category = category; SubCategory = subCategory;
             Params = new GH_ComponentParamServer();
             RegisterInputParams(new GH_InputParamManager(this));
             RegisterOutputParams(new GH_OutputParamManager(this));
@@ -97,7 +97,6 @@ namespace Grasshopper.Kernel
 
         public string Name { get; }
         public string NickName { get; }
-        public string Description { get; }
         public string Category { get; }
         public string SubCategory { get; }
         public GH_ComponentParamServer Params { get; }

@@ -36,7 +36,6 @@ namespace Rhino.Geometry
             return sum / n;
         }
 
-        public override string ToString() { return string.Format("Polyline ({0} points)", Count); }
     }
 
     public class PolylineCurve : IDisposable

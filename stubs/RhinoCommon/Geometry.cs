@@ -103,7 +103,6 @@ namespace Rhino.Geometry
         public double T1 { get; set; }
         public double this[int index] { get { return index == 0 ? T0 : T1; } }
         public double Length { get { return T1 - T0; } }
-        public override string ToString() { return string.Format("{0} To {1}", T0, T1); }
     }
 
     public struct Line
@@ -225,6 +224,5 @@ namespace Rhino.Geometry
             return corners;
         }
 
-        public override string ToString() { return string.Format("Box X {0}, Y {1}, Z {2}", X, Y, Z); }
     }
 }
