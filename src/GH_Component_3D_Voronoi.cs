@@ -198,7 +198,7 @@ namespace MeshEdit
                     svplanktoncell.Slice(pt);
                     // Facet polylines of each cell go to a branch keyed by the seed's input index.
                     GH_Path p = path.AppendElement(vertexVoro[j].Index);
-                    connectivity.EnsurePath(p);
+                    voronoiFacesPoints.EnsurePath(p);
                     voronoiFacesPoints.AddRange(svplanktoncell.ToFacetPl(), p);
                     j++;
                 }

@@ -58,12 +58,11 @@ namespace MeshEdit
             {
                 int lastix = e.ParameterIndex;
                 int lastindx = Params.Input.Count - 1;
-                // Only wiring into the last input counts, and a new input is added only when that
-                // input has more than 2 sources.
+                // Only wiring into the last input counts: once it has a source, a new input is added.
                 if (lastix == lastindx)
                 {
                     var newportcount = e.Parameter.SourceCount;
-                    if (newportcount > 2)
+                    if (newportcount > 0)
                     {
                         IGH_Param param = this.CreateParameter(GH_ParameterSide.Input, this.Params.Input.Count);
                         Params.RegisterInputParam(param);

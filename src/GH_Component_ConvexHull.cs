@@ -83,6 +83,20 @@ namespace MeshEdit
                     // position in the cleaned input list for the Indices output.
                     pts2d_hull[i] = new MVertex(pts[i].X, pts[i].Y) { Index = i };
                 }
+                // Points on one line (such as a flat cloud in a vertical plane, seen from above) have
+                // no hull polygon: their hull is the segment between the two end points. The point
+                // furthest from any point is one end, and the point furthest from that end the other.
+                Func<MVertex, MVertex, double> distance = (a, b) => Math.Sqrt(Math.Pow(a.Position[0] - b.Position[0], 2) + Math.Pow(a.Position[1] - b.Position[1], 2));
+                MVertex first = pts2d_hull.OrderBy(x => distance(pts2d_hull[0], x)).Last();
+                MVertex last = pts2d_hull.OrderBy(x => distance(first, x)).Last();
+                double dx = last.Position[0] - first.Position[0], dy = last.Position[1] - first.Position[1];
+                if (pts2d_hull.All(x => Math.Abs(dx * (x.Position[1] - first.Position[1]) - dy * (x.Position[0] - first.Position[0])) <= 1.0E-10 * distance(first, last)))
+                {
+                    List<MVertex> ends = new[] { first, last }.Distinct().ToList();
+                    DA.SetDataList(0, ends.Select(x => x.ToPoint2d()));
+                    DA.SetDataList(1, ends.Select(x => x.Index));
+                    return;
+                }
 
                 IEnumerable<DefaultConvexFace<MVertex>> convexfaces = ConvexHull.Create(pts2d_hull, 1.0E-10).Faces;
                 // The 2D hull is a closed polygon whose edges are the faces, so any face can serve

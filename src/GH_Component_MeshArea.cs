@@ -36,9 +36,9 @@ namespace MeshEdit
             // Nothing is output when no mesh arrives.
             if (DA.GetData(0, ref mesh))
             {
-                // The result of AreaMassProperties.Compute is used without a null check, so a mesh
-                // it cannot handle will throw at this call.
+                // AreaMassProperties.Compute gives null for a mesh it cannot handle.
                 var amp = AreaMassProperties.Compute(mesh);
+                if (amp == null) { AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Area properties could not be computed for this mesh."); return; }
                 DA.SetData(0, amp.Area);
                 DA.SetData(1, amp.Centroid);
             }

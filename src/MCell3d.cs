@@ -663,8 +663,6 @@ namespace MeshEdit
                     facetad.Reverse();
                     ptm.Faces.AddFace(facetad);
                 }
-                else
-                    ptm.Faces.AddFace(facetad);
             }
 
             return ptm;

@@ -50,10 +50,10 @@ namespace MeshEdit.Tests
             c.VariableParameterMaintenance();
             Assert.Equal("Data 1", c.Params.Input[3].NickName);
 
-            // wiring more than two sources into the last input adds another
-            c.Params.WireSources(GH_ParameterSide.Input, 3, 2);
+            // wiring a source into the last input adds another; wiring into an earlier one does not
+            c.Params.WireSources(GH_ParameterSide.Input, 2, 1);
             Assert.Equal(4, c.Params.Input.Count);
-            c.Params.WireSources(GH_ParameterSide.Input, 3, 3);
+            c.Params.WireSources(GH_ParameterSide.Input, 3, 1);
             Assert.Equal(5, c.Params.Input.Count);
             Assert.Equal("Data 2", c.Params.Input[4].Name);
             Assert.Equal(GH_ParamAccess.list, c.Params.Input[4].Access);

@@ -55,6 +55,14 @@ namespace MeshEdit.Tests
             Assert.False(c.GetValue("3D", true));
             Assert.Equal(4, Out(c, 1).Count);
 
+            // a flat cloud in a vertical plane lies on a line seen from above: its hull is that line's two ends
+            c.SetValue("3D", true);
+            Run(c, Square.Select(p => new Point3d(p.X, 0, p.Y)));
+            Assert.Equal(new[] { "Point cloud is flat in one of the Dimensions, Solution set to 2D" }, c.RuntimeMessages(GH_RuntimeMessageLevel.Warning));
+            Assert.Empty(c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
+            Assert.Equal(new[] { 0.0, 2.0 }, Out(c, 0).Cast<Point2d>().Select(p => p.X).OrderBy(x => x));
+            Assert.Equal(new[] { 0.0, 2.0 }, Out(c, 1).Cast<int>().Select(i => Square[i].X).OrderBy(x => x));
+
             Run(c, Square.Take(2));
             Assert.Equal(new[] { "Insufficient points for triangulation. You need at least 3." }, c.RuntimeMessages(GH_RuntimeMessageLevel.Error));
         }

@@ -266,7 +266,9 @@ namespace SpaceStructures
                 return;
             }
 
-            if (lastNode != null && lastNode.Contains(_x, _y, _z))
+            // Only a vertex inside the last leaf's own box goes there: one within the welding margin
+            // outside it belongs to a neighbour, where a search from root looks for it.
+            if (lastNode != null && lastNode.DistanceSquared(_x, _y, _z) == 0)
             {
                 lastNode.Add(v);
                 return;
@@ -479,11 +481,12 @@ namespace SpaceStructures
                     newParentNode.child1 = root;
                 }
 
+                // Every new parent holds the old root as a child, so each level is divided.
+                newParentNode.isDivided = true;
                 root = newParentNode;
             }
 
             // We are now guaranteed to be within the root box.
-            root.isDivided = true;
             root.Add(v);
         }
     }
@@ -977,9 +980,8 @@ namespace SpaceStructures
         }
 
         /// <summary>
-        /// Sorts vertices into octants with a welding margin on the low side. A point at most
-        /// weldingDistance above a centre plane goes to the low octant. This differs from Add,
-        /// which uses the centre plane alone.
+        /// Sorts vertices into octants by their centre side alone, as Add does, so that a search
+        /// with the welding margin on both sides of a centre plane finds them.
         /// </summary>
         public void Subdivide(List<TreeVertex> _leafs)
         {
@@ -1008,8 +1010,6 @@ namespace SpaceStructures
             // stop changing the split.
             isDivided = true;
 
-            double weldingDistance = space.weldingDistance;
-
             List<TreeVertex> octant1 = new List<TreeVertex>();
             List<TreeVertex> octant2 = new List<TreeVertex>();
             List<TreeVertex> octant3 = new List<TreeVertex>();
@@ -1024,11 +1024,11 @@ namespace SpaceStructures
                 double _x = _leafs[i].X;
                 double _y = _leafs[i].Y;
                 double _z = _leafs[i].Z;
-                if (_z <= cz || _z - cz <= weldingDistance)
+                if (_z <= cz)
                 {
-                    if (_y <= cy || _y - cy <= weldingDistance)
+                    if (_y <= cy)
                     {
-                        if (_x <= cx || _x - cx <= weldingDistance)
+                        if (_x <= cx)
                         {
                             octant1.Add(_leafs[i]);
                         }
@@ -1039,7 +1039,7 @@ namespace SpaceStructures
                     }
                     else
                     {
-                        if (_x <= cx || _x - cx <= weldingDistance)
+                        if (_x <= cx)
                         {
                             octant3.Add(_leafs[i]);
                         }
@@ -1051,9 +1051,9 @@ namespace SpaceStructures
                 }
                 else
                 {
-                    if (_y <= cy || _y - cy <= weldingDistance)
+                    if (_y <= cy)
                     {
-                        if (_x <= cx || _x - cx <= weldingDistance)
+                        if (_x <= cx)
                         {
                             octant5.Add(_leafs[i]);
                         }
@@ -1064,7 +1064,7 @@ namespace SpaceStructures
                     }
                     else
                     {
-                        if (_x <= cx || _x - cx <= weldingDistance)
+                        if (_x <= cx)
                         {
                             octant7.Add(_leafs[i]);
                         }
