@@ -440,7 +440,7 @@ namespace MeshEdit{
 			}
 						
 
-            var tetras = m.ff<TVertex, TCell>(data);
+            var tetras = DelaunayComputation.CreateCells<TVertex, TCell>(data);
 
             return new DelaunayTriangulation<TVertex, TCell>()
             {
@@ -476,7 +476,7 @@ namespace MeshEdit{
     /// <summary>
     /// Delaunay computation behind DelaunayTriangulation.Create.
     /// </summary>
-    internal static class m
+    internal static class DelaunayComputation
     {
         /// <summary>
         /// A vertex lifted onto the paraboloid: (x, y, z, x²+y²+z²).
@@ -493,7 +493,7 @@ namespace MeshEdit{
         /// </summary>
         /// <param name="data">vertices</param>
         /// <returns>New cells whose Vertices are the given vertex objects</returns>
-        internal static IEnumerable<TCell> ff<TVertex, TCell>(IList<TVertex> data)
+        internal static IEnumerable<TCell> CreateCells<TVertex, TCell>(IList<TVertex> data)
             where TVertex : IVertex
             where TCell : TriangulationCell<TVertex, TCell>, new()
         {
