@@ -4,6 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 using Grasshopper.Kernel;
 
+// WinForms text layout (libgdiplus under Mono) is not thread-safe: the menus are built one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MeshEdit.Tests
 {
     /// <summary>Does the host's part for a test: feeds a component, solves it, clicks its menu and reads it.</summary>
