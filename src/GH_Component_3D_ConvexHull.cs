@@ -13,8 +13,8 @@ namespace MeshEdit
   public class GH_Component_3D_ConvexHull: GH_Component
   {
     public GH_Component_3D_ConvexHull(): base("3D ConvexHull", "ConvexHull", "Computes the Convex Hull surface based on MIConvexHull by Alex Mertens, Jo Hollis", "Mesh", "Triangulation") { ValuesChanged(); }
-    protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { ToolStripMenuItem item = Menu_AppendItem(menu, "PlanktonMesh", new EventHandler(Menu_3DArea_Clicked), true, GetValue("PlanktonMesh", false)); item.ToolTipText = "When checked, output is a type PlanktonMesh";}
-    private void Menu_3DArea_Clicked(Object sender, EventArgs e)
+    protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu) { ToolStripMenuItem item = Menu_AppendItem(menu, "PlanktonMesh", new EventHandler(Menu_PlanktonMesh_Clicked), true, GetValue("PlanktonMesh", false)); item.ToolTipText = "When checked, output is a type PlanktonMesh";}
+    private void Menu_PlanktonMesh_Clicked(Object sender, EventArgs e)
     {
       bool val = GetValue("PlanktonMesh", false);
       // The undo record is named for the state being left, matching the hull point component.

@@ -14,10 +14,10 @@ namespace MeshEdit
         public GH_Component_ConvexHull(): base("Convex Hull Points", "HullPt", "Computes the Convex Hull points for 2D or 3D  based on MIConvexHull by Alex Mertens, Jo Hollis", "Mesh", "Triangulation"){ ValuesChanged();}
         protected override void AppendAdditionalComponentMenuItems(ToolStripDropDown menu)
         {
-            ToolStripMenuItem item = Menu_AppendItem(menu, "3D Convex Hull", new EventHandler(Menu_3DArea_Clicked), true, GetValue("3D", false));
+            ToolStripMenuItem item = Menu_AppendItem(menu, "3D Convex Hull", new EventHandler(Menu_3D_Clicked), true, GetValue("3D", false));
             item.ToolTipText = "When checked, the 3dimensional Convex Hull will be calculated";
         }
-        private void Menu_3DArea_Clicked(Object sender, EventArgs e)
+        private void Menu_3D_Clicked(Object sender, EventArgs e)
         {
             // The undo record is named for the state being left: while 3D is on it is recorded as
             // "3D" before switching off.
