@@ -46,91 +46,90 @@ namespace MeshEdit
       for (int i = 0; i < mesh.Faces.Count; i++)
       {
         MeshFace meshFace = mesh.Faces.GetFace(i);
-        int A = meshFace.A;
-        int B;
-        int C; 
+        int start;
+        int end;
         // Toggle rule: the first time an edge is seen it is added, and a second sighting in either
         // direction removes it. An edge used an odd number of times remains. Interval equality
-        // compares both ends, so (C,B) matches the reversed edge.
-        if(naked[(B = A)] && naked[(C = meshFace.B)])
+        // compares both ends, so (end,start) matches the reversed edge.
+        if(naked[(start = meshFace.A)] && naked[(end = meshFace.B)])
         {
-          if(intervalList.IndexOf(new Interval(C,B)) != -1)
+          if(intervalList.IndexOf(new Interval(end,start)) != -1)
           {
-            intervalList.Remove(new Interval(C,B));
+            intervalList.Remove(new Interval(end,start));
           }
-          else if(intervalList.IndexOf(new Interval(B,C)) != -1)
+          else if(intervalList.IndexOf(new Interval(start,end)) != -1)
           {
-            intervalList.Remove(new Interval(B,C));
+            intervalList.Remove(new Interval(start,end));
           }
           else
           {
-            intervalList.Add(new Interval(B,C));
+            intervalList.Add(new Interval(start,end));
           }
         }
-        if(naked[(B = meshFace.B)] && naked[(C = meshFace.C)])
+        if(naked[(start = meshFace.B)] && naked[(end = meshFace.C)])
         {
-          if(intervalList.IndexOf(new Interval(C,B)) != -1)
+          if(intervalList.IndexOf(new Interval(end,start)) != -1)
           {
-            intervalList.Remove(new Interval(C,B));
+            intervalList.Remove(new Interval(end,start));
           }
-          else if(intervalList.IndexOf(new Interval(B,C)) != -1)
+          else if(intervalList.IndexOf(new Interval(start,end)) != -1)
           {
-            intervalList.Remove(new Interval(B,C));
+            intervalList.Remove(new Interval(start,end));
           }
           else
           {
-            intervalList.Add(new Interval(B,C));
+            intervalList.Add(new Interval(start,end));
           }
         }
         // A quad also has edges C-D and D-A. A triangle closes with C-A instead.
         if(!meshFace.IsTriangle)
         {
-          if(naked[(B = meshFace.C)] && naked[(C = meshFace.D)])
+          if(naked[(start = meshFace.C)] && naked[(end = meshFace.D)])
           {
-            if(intervalList.IndexOf(new Interval(C,B)) != -1)
+            if(intervalList.IndexOf(new Interval(end,start)) != -1)
             {
-              intervalList.Remove(new Interval(C,B));
+              intervalList.Remove(new Interval(end,start));
             }
-            else if(intervalList.IndexOf(new Interval(B,C)) != -1)
+            else if(intervalList.IndexOf(new Interval(start,end)) != -1)
             {
-              intervalList.Remove(new Interval(B,C));
+              intervalList.Remove(new Interval(start,end));
             }
             else
             {
-              intervalList.Add(new Interval(B,C));
+              intervalList.Add(new Interval(start,end));
             }
           }
-          if(naked[(B = meshFace.D)] && naked[(C = meshFace.A)])
+          if(naked[(start = meshFace.D)] && naked[(end = meshFace.A)])
           {
-            if(intervalList.IndexOf(new Interval(C,B)) != -1)
+            if(intervalList.IndexOf(new Interval(end,start)) != -1)
             {
-              intervalList.Remove(new Interval(C,B));
+              intervalList.Remove(new Interval(end,start));
             }
-            else if(intervalList.IndexOf(new Interval(B,C)) != -1)
+            else if(intervalList.IndexOf(new Interval(start,end)) != -1)
             {
-              intervalList.Remove(new Interval(B,C));
+              intervalList.Remove(new Interval(start,end));
             }
             else
             {
-              intervalList.Add(new Interval(B,C));
+              intervalList.Add(new Interval(start,end));
             }
           }
         }
         else
         {
-          if(naked[(B = meshFace.C)] && naked[(C = meshFace.A)])
+          if(naked[(start = meshFace.C)] && naked[(end = meshFace.A)])
           {
-            if(intervalList.IndexOf(new Interval(C,B)) != -1)
+            if(intervalList.IndexOf(new Interval(end,start)) != -1)
             {
-              intervalList.Remove(new Interval(C,B));
+              intervalList.Remove(new Interval(end,start));
             }
-            else if(intervalList.IndexOf(new Interval(B,C)) != -1)
+            else if(intervalList.IndexOf(new Interval(start,end)) != -1)
             {
-              intervalList.Remove(new Interval(B,C));
+              intervalList.Remove(new Interval(start,end));
             }
             else
             {
-              intervalList.Add(new Interval(B,C));
+              intervalList.Add(new Interval(start,end));
             }
           }
         }
