@@ -60,8 +60,7 @@ namespace MeshEdit
             // Null points are stripped first so the count check below only counts usable points.
             if (DA.Util_CountNullRefs(Vertices) > 0 && Vertices.Count > 0)
             {
-                List<Point3d> Vertices_ST = DA.Util_RemoveNullRefs(Vertices);
-                Vertices = Vertices_ST;
+                Vertices = DA.Util_RemoveNullRefs(Vertices);
             }
             // Fewer than 5 points stops with an error before any geometry is built.
             if (Vertices.Count < 5) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Insufficient points for delaunay triangulation. You need at least 5."); return; }

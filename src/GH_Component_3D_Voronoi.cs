@@ -80,8 +80,7 @@ namespace MeshEdit
             if (!DA.GetDataList(0, Rhpoints)) { return; }
             if (DA.Util_CountNullRefs(Rhpoints) > 0 && Rhpoints.Count > 0)
             {
-                List<Point3d> Vertices_ST = DA.Util_RemoveNullRefs(Rhpoints);
-                Rhpoints = Vertices_ST;
+                Rhpoints = DA.Util_RemoveNullRefs(Rhpoints);
             }
             if (Rhpoints.Count < 5) { AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "Insufficient points for voronoi calculation. You need at least 5."); return; }
 

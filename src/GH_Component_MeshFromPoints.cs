@@ -89,7 +89,6 @@ namespace MeshEdit
           mesh.VertexColors.Add(colorsPerVertex[i].Value);
       }
 
-      int z = 0;
       for(int i = 1; i < n; i++)
       {
         for (int j = 1; j < m; j++)
@@ -97,7 +96,6 @@ namespace MeshEdit
           // Cell (i-1, j-1) uses corners (i-1,j-1), (i,j-1), (i,j), (i-1,j). With m = 3, i = 1 and
           // j = 1, the face is 0, 3, 4, 1. The total is (n-1)*(m-1) faces.
           mesh.Faces.AddFace(j-1+(i-1)*m, j-1+i*m, j-1+i*m+1, j-1+(i-1)*m+1);
-          z++;
         }
       }
 

@@ -615,7 +615,7 @@ namespace MeshEdit
                 // The last point repeats the first, so the face uses only Count - 1 indices. The
                 // repeated point is still added as a vertex, which is why count advances by the
                 // full Count.
-                ptm.Faces.AddFace(Enumerable.Range(count, f.Count - 1).Select(i => i));
+                ptm.Faces.AddFace(Enumerable.Range(count, f.Count - 1));
 
                 count += f.Count;
             }
